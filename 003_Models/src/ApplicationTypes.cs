@@ -1,0 +1,7 @@
+namespace Allabex.AdministrationService.Orchestration;
+
+public static class ApplicationTypes
+{
+    public const string WBKS = "wBKS";
+    public const string SBKS = "sBKS";
+}

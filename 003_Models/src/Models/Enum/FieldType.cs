@@ -1,0 +1,8 @@
+namespace Allabex.AdministrationService.Orchestration.Models.Enum;
+
+public enum FieldType
+{
+    String,
+    Number,
+    Password
+}
