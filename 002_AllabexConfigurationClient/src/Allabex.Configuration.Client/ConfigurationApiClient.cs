@@ -189,6 +189,12 @@ public class ConfigurationApiClient : BaseApiClient<ResponseModel>,IConfiguratio
     }
 
 
+    public async Task<TreeNodeDto> GetNodeByIdAsync(Guid id, string accessToken, CancellationToken cancellationToken)
+    {
+        return await ExecuteGetRequestAsync<TreeNodeDto>("api/Tree/GetNodeById",
+                              new QueryStringParameters { { "id", id } }, new BearerAuthentication(accessToken), cancellationToken);
+    }
+
     public async Task<ResponseModel> DeleteNodeByIdAsync(Guid id, string accessToken, CancellationToken cancellationToken)
     {
         return await ExecuteDeleteRequestAsync<ResponseModel, object>("api/Tree/DeleteNode",

@@ -1,4 +1,5 @@
 using Allabex.Configuration.Share.Authentications;
+using Allabex.Services.Common.Exceptions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System;

@@ -1,0 +1,5 @@
+namespace Allabex.Configuration.Share.Models.Dto;
+
+public class ConfigurationCategoryDto : TreeNodeDto
+{
+}
