@@ -66,7 +66,7 @@ static class Programs
         public Service(string dll, string readyLine, params string[] args)
         {
             Url = $"http://127.0.0.1:{FreePort()}";
-            _process = Start(dll, Path.GetDirectoryName(dll)!, [.. args, "--urls", Url]);
+            _process = Start(dll, Path.GetTempPath(), [.. args, "--urls", Url]);
             var ready = new TaskCompletionSource();
             DataReceivedEventHandler read = (_, e) =>
             {
