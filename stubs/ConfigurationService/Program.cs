@@ -24,6 +24,13 @@ IResult Error(int status, string reason) => Results.Json(new ResponseModel { Err
 IResult Ok<T>(T data) => Results.Json(new ResponseModel<T> { Data = data });
 IResult NotFound(Guid id) => Error(404, $"Node {id} not found");
 Master? MasterOf(ConfigurationFileDto file) => masters.FirstOrDefault(m => m.Type == file.Type && m.Version == file.Version);
+IResult Text<T>(Guid id) where T : TreeNodeDto => nodes.GetValueOrDefault(id) is T ? Ok(texts[id]) : NotFound(id);
+IResult Replace<T>(Guid id, string content) where T : TreeNodeDto
+{
+    if (nodes.GetValueOrDefault(id) is not T) return NotFound(id);
+    texts[id] = content;
+    return Ok(true);
+}
 T Add<T>(T node, string text) where T : TreeNodeDto
 {
     node.Id = Guid.NewGuid();
@@ -51,14 +58,8 @@ app.MapPost("api/Account/Token", (UserCredentials c) =>
 });
 
 app.MapPost("api/BasicSettings/CreateBasicSettingsFile", (BasicSettingsFileDto dto) => Ok(Add(dto, "")));
-app.MapGet("api/BasicSettings/GetBasicSettingsFile", (Guid id) =>
-    nodes.GetValueOrDefault(id) is BasicSettingsFileDto ? Ok(texts[id]) : NotFound(id));
-app.MapPatch("api/BasicSettings/UpdateBasicSettingsFile", (UpdateBasicSettingsDto dto) =>
-{
-    if (nodes.GetValueOrDefault(dto.Id) is not BasicSettingsFileDto) return NotFound(dto.Id);
-    texts[dto.Id] = dto.Content;
-    return Ok(true);
-});
+app.MapGet("api/BasicSettings/GetBasicSettingsFile", (Guid id) => Text<BasicSettingsFileDto>(id));
+app.MapPatch("api/BasicSettings/UpdateBasicSettingsFile", (UpdateBasicSettingsDto dto) => Replace<BasicSettingsFileDto>(dto.Id, dto.Content));
 app.MapGet("api/BasicSettings/GetBasicSettingsFiles", () => Ok(nodes.Values.OfType<BasicSettingsFileDto>().ToList()));
 
 app.MapPost("api/Configuration/CreateConfigurationCategory", (ConfigurationCategoryDto dto) => Ok(Add(dto, "")));
@@ -68,18 +69,12 @@ app.MapPost("api/Configuration/CopyConfigurationFile", (CopyConfigurationFileDto
     nodes.GetValueOrDefault(dto.Id) is ConfigurationFileDto file
         ? Ok(Add(new ConfigurationFileDto { ParentId = dto.ParentId, Name = dto.Name, Type = file.Type, Version = file.Version }, texts[file.Id]))
         : NotFound(dto.Id));
-app.MapGet("api/Configuration/GetUserConfig", (Guid id) =>
-    nodes.GetValueOrDefault(id) is ConfigurationFileDto ? Ok(texts[id]) : NotFound(id));
+app.MapGet("api/Configuration/GetUserConfig", (Guid id) => Text<ConfigurationFileDto>(id));
 app.MapGet("api/Configuration/GetMasterConfig", (Guid id) =>
     nodes.GetValueOrDefault(id) is ConfigurationFileDto file ? Ok(MasterOf(file)!.Config) : NotFound(id));
 app.MapGet("api/Configuration/GetAvailableConfigurationTypes", () => Ok(masters.GroupBy(m => m.Type)
     .Select(g => new ConfigurationTypeDto { Type = g.Key, Versions = g.Select(m => m.Version).ToList() }).ToList()));
-app.MapPatch("api/Configuration/UpdateUserConfig", (UpdateUserConfigDto dto) =>
-{
-    if (nodes.GetValueOrDefault(dto.Id) is not ConfigurationFileDto) return NotFound(dto.Id);
-    texts[dto.Id] = dto.Content;
-    return Ok(true);
-});
+app.MapPatch("api/Configuration/UpdateUserConfig", (UpdateUserConfigDto dto) => Replace<ConfigurationFileDto>(dto.Id, dto.Content));
 app.MapGet("api/Configuration/GetConfigurationFiles", (string type, string version) =>
     Ok(nodes.Values.OfType<ConfigurationFileDto>().Where(f => f.Type == type && f.Version == version).ToList()));
 

@@ -1,6 +1,7 @@
 using Allabex.Configuration.Client;
 using Allabex.Configuration.Client.Configuration;
 using Allabex.Configuration.Client.Interfaces;
+using Microsoft.Extensions.Options;
 
 namespace Allabex.AdministrationService.Configuration;
 
@@ -11,11 +12,10 @@ public static class ConfigurationStartup
 {
     public static void ConfigureServices(IServiceCollection services, IConfiguration configuration)
     {
-        var section = configuration.GetSection(ConfigurationServiceSettings.NAME);
-        services.Configure<ConfigurationServiceSettings>(section);
-        services.AddHttpClient<IConfigurationApiClient, ConfigurationApiClient>(client =>
+        services.Configure<ConfigurationServiceSettings>(configuration.GetSection(ConfigurationServiceSettings.NAME));
+        services.AddHttpClient<IConfigurationApiClient, ConfigurationApiClient>((provider, client) =>
         {
-            var settings = section.Get<ConfigurationServiceSettings>()!;
+            var settings = provider.GetRequiredService<IOptions<ConfigurationServiceSettings>>().Value;
             client.BaseAddress = new Uri(settings.Url);
             client.Timeout = TimeSpan.FromSeconds(settings.Timeout);
         });
