@@ -135,6 +135,13 @@ public class ConfigurationClientTests
     }
 
     [Fact]
+    public async Task A_type_name_in_the_answer_is_not_followed()
+    {
+        _handler.Answer = $$"""{"$type":"System.Object, System.Private.CoreLib","id":"{{Id}}","name":"c"}""";
+        Assert.Equal(Id, (await _client.GetNodeByIdAsync(Id, "tok", _ct)).Id);
+    }
+
+    [Fact]
     public async Task An_error_status_raises_RequestException_with_the_errors()
     {
         _handler.Status = HttpStatusCode.BadRequest;

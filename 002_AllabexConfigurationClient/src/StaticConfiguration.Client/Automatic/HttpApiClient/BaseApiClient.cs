@@ -67,6 +67,7 @@ public abstract class BaseApiClient<TR> : IDisposable
         {
             await using var jsonReader = new JsonTextReader(new StreamReader(stream, System.Text.Encoding.UTF8));
             var jsonSerializer = CreateJsonSerializer();
+            jsonSerializer.TypeNameHandling = TypeNameHandling.None;
 
             if (httpResponseMessage.IsSuccessStatusCode)
             {
