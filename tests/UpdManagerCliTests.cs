@@ -62,6 +62,11 @@ public class UpdManagerCliTests : IDisposable
         Assert.Equal(0, lastver.Exit);
         Assert.Equal("2.1.0005", lastver.Out.Trim());
         Assert.Equal("2.1.0005", File.ReadAllText(Path.Combine(_dir, "last_version.txt")));
+
+        // a stream of unknown or zero length is sent in chunks
+        Assert.True(new UpdateServiceProvider(service.Url, Encoding.UTF8)
+            .UploadFile_New("empty.txt", new MemoryStream(), "e", "5", "2.1", "0006", "SCRIPT"));
+        Assert.Equal(0, new FileInfo(Path.Combine(store, "0", "5", "2.1", "0006", "SCRIPT", "e", "empty.txt")).Length);
     }
 
     [Fact]
@@ -104,7 +109,7 @@ public class UpdManagerCliTests : IDisposable
         Assert.Equal("SCRIPT", ini.PackageType);
         Assert.Equal("0005", ini.Build);
         Assert.Equal("127.0.0.1:1", ini.ServiceAddress);
-        Assert.Equal("reboot=1\r\r\n", ini.AdditionalParams);
+        Assert.Equal("reboot=1\r\n", ini.AdditionalParams);
         var tv = ini.GetDBTypeVersionList();
         Assert.Equal(["*;*;", "5;2.1;0003"], tv.Select(x => $"{x.complex};{x.version};{x.build}"));
         Assert.Equal(["001_create.sql", "client"], ini.InnerFiles().Select(f => f.Name));
@@ -148,6 +153,21 @@ public class UpdManagerCliTests : IDisposable
         Assert.True(back.InnerFiles()[0].SkipErrors);
         Assert.Equal("Описание", back.InnerDescs()[0].Label);
         Assert.Contains("reboot=1", back.AdditionalParams);
+        Assert.Equal("127.0.0.1:1", back.ServiceAddress);
+        // a new object, with no database type yet, keeps its defaults
+        Assert.True(new Ini(new Ini().ConvertToStream(Encoding.UTF8), "setupsrv.ini").WaitUser);
+    }
+
+    [Fact]
+    public void Decompress_clears_what_an_earlier_run_left()
+    {
+        // the compressor's -d, copying the input into the folder it is given
+        Compressor.exe = Path.Combine(_dir, "copy");
+        File.WriteAllText(Compressor.exe, "#!/bin/sh\ncp \"$2\" \"${3%?}/out\"\n");
+        File.SetUnixFileMode(Compressor.exe, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        var left = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "destinationFolder")).FullName;
+        File.WriteAllText(Path.Combine(left, "stale"), "");
+        Assert.Equal("abc"u8.ToArray(), Compressor.Decompress(new MemoryStream("abc"u8.ToArray()))!.ToArray());
     }
 
     [Fact]

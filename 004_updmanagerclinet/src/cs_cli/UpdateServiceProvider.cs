@@ -51,7 +51,7 @@ namespace updmanager_cli_net
             }
             set
             {
-                serviceAddress = value + servicePath;
+                serviceAddress = value.TrimEnd(new char[] {'\\', '/'}) + servicePath;
                 address = value;
             }
         }
@@ -181,10 +181,6 @@ namespace updmanager_cli_net
             }
             stream.Close();
             fileStream.Close();
-            if (fileSize == 0)
-            {
-                wr.ContentLength = i;
-            }
             StreamReader rsp = null;
             WebResponse resp = null;
             try
@@ -291,6 +287,7 @@ namespace updmanager_cli_net
 
                 MemoryStream ms = new MemoryStream();
                 receiveStream.CopyTo(ms);
+                response.Close();
 
                 return enc.GetString(ms.ToArray());                
         }

@@ -157,6 +157,7 @@ public class Ini {
     /// </summary>
     public Ini() {
         Enabled = true;
+        WaitUser = true;
         Required = true;
         Author = Environment.UserName;
         files = new List<IniInnerScript>();
@@ -175,9 +176,11 @@ public class Ini {
     public Ini(Stream input, string name, bool old) {
         StringBuilder sb = new StringBuilder();
         byte[] buff = new byte[8192];
+        Decoder decoder = System.Text.Encoding.Default.GetDecoder();
+        char[] chars = new char[System.Text.Encoding.Default.GetMaxCharCount(buff.Length)];
         int n;
         while ((n = input.Read(buff, 0, buff.Length)) > 0) {
-            sb.Append(System.Text.Encoding.Default.GetString(buff, 0, n));
+            sb.Append(chars, 0, decoder.GetChars(buff, 0, n, chars, 0));
         }
 
         List<string> keys = sb.ToString().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries)
@@ -311,12 +314,14 @@ public class Ini {
     public Ini(Stream input, string name) {
         StringBuilder sb = new StringBuilder();
         byte[] buff = new byte[8192];
+        Decoder decoder = System.Text.Encoding.Default.GetDecoder();
+        char[] chars = new char[System.Text.Encoding.Default.GetMaxCharCount(buff.Length)];
         int n;
         while ((n = input.Read(buff, 0, buff.Length)) > 0) {
-            sb.Append(System.Text.Encoding.Default.GetString(buff, 0, n));
+            sb.Append(chars, 0, decoder.GetChars(buff, 0, n, chars, 0));
         }
 
-        var keys = sb.ToString().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.TrimStart());
+        var keys = sb.ToString().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim());
 
         Name = name;
         Author = Environment.UserName;
@@ -622,7 +627,7 @@ public class Ini {
             dbtypeversions += item.complex + ";" + item.version + (item.build != null ? ";" + item.build : "") + "|";
         }
 
-        dbtypeversions = dbtypeversions.Remove(dbtypeversions.Length - 1);
+        dbtypeversions = dbtypeversions.TrimEnd('|');
         content = enc.GetBytes("typeversion=" + dbtypeversions + "\r\n");
         ms.Write(content);
 
@@ -645,6 +650,11 @@ public class Ini {
             }
             dependence = dependence.Remove(dependence.Length - 1);
             content = enc.GetBytes("dependence=" + dependence + "\r\n");
+            ms.Write(content);
+        }
+
+        if (!String.IsNullOrEmpty(ServiceAddress)) {
+            content = enc.GetBytes("service=" + ServiceAddress + "\r\n");
             ms.Write(content);
         }
 

@@ -41,7 +41,7 @@ namespace updmanager_cli_net
                 return null;
             }
             string tempPath = Path.GetTempPath();
-            var p = new System.Diagnostics.Process();
+            using var p = new System.Diagnostics.Process();
             var psi = new System.Diagnostics.ProcessStartInfo();
             psi.CreateNoWindow = true;
             psi.Arguments = compressArgument + "\"" + Path.Combine(path, filename) +
@@ -90,7 +90,7 @@ namespace updmanager_cli_net
             string newFilePath = tempPath + newPath;
 
 
-            FileStream fss = new FileStream(newFilePath, FileMode.CreateNew, FileAccess.Write);
+            using FileStream fss = new FileStream(newFilePath, FileMode.CreateNew, FileAccess.Write);
             byte[] buffer = new byte[4096];
             int bytes = 0;
             while ((bytes = input.Read(buffer, 0, buffer.Length)) != 0)
@@ -103,7 +103,7 @@ namespace updmanager_cli_net
             if (Directory.Exists(tempPath + "destinationFolder"))
                 Directory.Delete(tempPath + "destinationFolder", true);
             Directory.CreateDirectory(tempPath + "destinationFolder");
-            var p = new System.Diagnostics.Process();
+            using var p = new System.Diagnostics.Process();
             var psi = new System.Diagnostics.ProcessStartInfo();
             psi.CreateNoWindow = true;
             psi.Arguments = decompressArgument + "\"" + newFilePath + "\"" + " \"" + tempPath + "destinationFolder\\\\\"";
@@ -146,7 +146,7 @@ namespace updmanager_cli_net
             string newFilePath = tempPath + newPath;
 
 
-            FileStream fss = new FileStream(newFilePath, FileMode.CreateNew, FileAccess.Write);
+            using FileStream fss = new FileStream(newFilePath, FileMode.CreateNew, FileAccess.Write);
             byte[] buffer = new byte[4096];
             int bytes = 0;
             while ((bytes = input.Read(buffer, 0, buffer.Length)) != 0)
@@ -155,8 +155,10 @@ namespace updmanager_cli_net
             }
             input.Close();
             fss.Close();
+            if (Directory.Exists(tempPath + "destinationFolder"))
+                Directory.Delete(tempPath + "destinationFolder", true);
             Directory.CreateDirectory(tempPath + "destinationFolder");
-            var p = new System.Diagnostics.Process();
+            using var p = new System.Diagnostics.Process();
             var psi = new System.Diagnostics.ProcessStartInfo();
             psi.CreateNoWindow = true;
             psi.Arguments = decompressArgument + "\"" + newFilePath + "\"" + " \"" + tempPath + "destinationFolder\\\\\"";
@@ -169,6 +171,8 @@ namespace updmanager_cli_net
             var files = Directory.GetFiles(tempPath + "destinationFolder");
             if (files.Length != 1)
             {
+                File.Delete(newFilePath);
+                Directory.Delete(tempPath + "destinationFolder", true);
                 return null;
             }
             string file = files[0];
