@@ -37,16 +37,16 @@ public class OrchestrationTests
     [Fact]
     public void ValidateRequest_wants_the_sql_cache_fields()
     {
-        var full = new SqlCacheRestart { Address = "127.0.0.1", Login = "admin", StopCommand = "stop", StartCommand = "start" };
+        var full = new SqlCacheRestart { Address = "127.0.0.1", Login = "admin", Password = "p", StopCommand = "stop", StartCommand = "start" };
         var ok = _rules.ValidateRequest(OrchestrationRuleType.SqlCacheAutoRecovery, full);
         Assert.True(ok.IsValid);
         Assert.Empty(ok.Errors);
 
         var empty = _rules.ValidateRequest(OrchestrationRuleType.SqlCacheAutoRecovery, new SqlCacheRestart { Login = "admin" });
         Assert.False(empty.IsValid);
-        Assert.Equal(["Адрес сервера обязателен", "Команда остановки обязательна", "Команда запуска обязательна"], empty.Errors);
+        Assert.Equal(["Адрес сервера обязателен", "Пароль обязателен", "Команда остановки обязательна", "Команда запуска обязательна"], empty.Errors);
 
-        Assert.Equal(4, _rules.ValidateRequest(OrchestrationRuleType.SqlCacheAutoRecovery, new SessionStorageRestart()).Errors.Count);
+        Assert.Equal(5, _rules.ValidateRequest(OrchestrationRuleType.SqlCacheAutoRecovery, new SessionStorageRestart()).Errors.Count);
         Assert.True(_rules.ValidateRequest(OrchestrationRuleType.ApplicationAutoRecovery, new ApplicationRestartSsh()).IsValid);
     }
 

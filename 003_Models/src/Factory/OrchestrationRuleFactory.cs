@@ -62,6 +62,8 @@ public class OrchestrationRuleFactory : IOrchestrationRuleFactory
                     errors.Add("Адрес сервера обязателен");
                 if (string.IsNullOrWhiteSpace(sqlRequest?.Login))
                     errors.Add("Логин обязателен");
+                if (string.IsNullOrWhiteSpace(sqlRequest?.Password))
+                    errors.Add("Пароль обязателен");
                 if (string.IsNullOrWhiteSpace(sqlRequest?.StopCommand))
                     errors.Add("Команда остановки обязательна");
                 if (string.IsNullOrWhiteSpace(sqlRequest?.StartCommand))
