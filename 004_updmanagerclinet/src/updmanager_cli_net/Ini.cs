@@ -86,7 +86,7 @@ public class Ini {
         set
         {
             try {
-                System.Version v = new Version(value);
+                _ = new Version(value);
                 version = value;
             } catch (ArgumentException e) {
                 throw e;
@@ -214,7 +214,7 @@ public class Ini {
         if (enabled != null) {
             keys.Remove(enabled);
             pos = enabled.IndexOf('=');
-            Enabled = @enabled.Substring(pos + 1, enabled.Length - pos - 1).Trim() == "1";
+            Enabled = enabled.Substring(pos + 1, enabled.Length - pos - 1).Trim() == "1";
         }
 
         WaitUser = true;
@@ -222,14 +222,14 @@ public class Ini {
         if (waituser != null) {
             keys.Remove(waituser);
             pos = waituser.IndexOf('=');
-            WaitUser = @waituser.Substring(pos + 1, waituser.Length - pos - 1).Trim() == "1";
+            WaitUser = waituser.Substring(pos + 1, waituser.Length - pos - 1).Trim() == "1";
         }
         Required = true;
         string required = keys.Where(x => x.StartsWith("required")).FirstOrDefault();
         if (required != null) {
             keys.Remove(required);
             pos = required.IndexOf('=');
-            Required = @required.Substring(pos + 1, required.Length - pos - 1).Trim() == "1";
+            Required = required.Substring(pos + 1, required.Length - pos - 1).Trim() == "1";
         }
 
         string dbmstype = keys.Where(x => x.StartsWith("dbmstype")).First();

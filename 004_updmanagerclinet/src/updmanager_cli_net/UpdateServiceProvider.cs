@@ -185,7 +185,7 @@ namespace updmanager_cli_net
             WebResponse resp = null;
             try
             {
-                resp = (WebResponse)wr.GetResponse();
+                resp = wr.GetResponse();
 
                 rsp = new StreamReader(resp.GetResponseStream());
             }
