@@ -58,7 +58,7 @@ public class OrchestrationRuleFactory : IOrchestrationRuleFactory
             case OrchestrationRuleType.SqlCacheAutoRecovery:
                 var sqlRequest = request as SqlCacheRestart;
                 
-                if (string.IsNullOrWhiteSpace((request as SqlCacheRestart)?.Address))
+                if (string.IsNullOrWhiteSpace(sqlRequest?.Address))
                     errors.Add("Адрес сервера обязателен");
                 if (string.IsNullOrWhiteSpace(sqlRequest?.Login))
                     errors.Add("Логин обязателен");

@@ -1,4 +1,5 @@
 using Allabex.AdministrationService.Orchestration.Models;
+using Allabex.AdministrationService.Orchestration.Models.Enum;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -29,11 +30,11 @@ public class OrchestrationRuleRequestConverter : JsonConverter
 
         var type = typeToken.Value<int>();
         
-        OrchestrationRule rule = type switch
+        OrchestrationRule rule = (OrchestrationRuleType)type switch
         {
-            0 => new SqlCacheRestart(),
-            1 => new SessionStorageRestart(),
-            2 => new ApplicationRestartSsh(),
+            OrchestrationRuleType.SqlCacheAutoRecovery => new SqlCacheRestart(),
+            OrchestrationRuleType.SessionProtectionShutdown => new SessionStorageRestart(),
+            OrchestrationRuleType.ApplicationAutoRecovery => new ApplicationRestartSsh(),
             _ => throw new JsonException($"Unknown rule type: {type}")
         };
 
