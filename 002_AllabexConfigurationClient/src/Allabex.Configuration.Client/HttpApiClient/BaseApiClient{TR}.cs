@@ -71,9 +71,7 @@ public abstract class BaseApiClient<TR> : IDisposable
 
             if (httpResponseMessage.IsSuccessStatusCode)
             {
-                var result = jsonSerializer.Deserialize<T>(jsonReader);
-
-                return result;
+                return jsonSerializer.Deserialize<T>(jsonReader);
             }
             else
             {
