@@ -171,13 +171,11 @@ namespace updmanager_cli_net
             }
             Stream stream = wr.GetRequestStream();
 
-            int i = 0;
             byte[] buffer = new byte[4096];
             int readed = 0;
             while ((readed = fileStream.Read(buffer, 0, buffer.Length)) > 0)
             {
                 stream.Write(buffer, 0, readed);
-                i += readed;
             }
             stream.Close();
             fileStream.Close();
